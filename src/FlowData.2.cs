@@ -6,8 +6,10 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK
     /// <summary>
     /// ロギングデータ
     /// </summary>
-    public class FlowData
+    public partial class FlowData
     {
+        internal FlowData() { }
+
         /// <summary>
         /// 出力ユニット状態（OUT1略）
         /// </summary>
@@ -24,10 +26,6 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK
         /// 入力１（M3）【STATUS】
         /// </summary>
         public byte InputButton { get; internal set; }
-        /// <summary>
-        /// 計測値（DST1）
-        /// </summary>
-        public int MeasureData { get; internal set; }
 
         /// <summary>
         /// 構造体からFlowDataを生成する

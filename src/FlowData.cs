@@ -5,7 +5,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK
     /// <summary>
     /// 観測データ
     /// </summary>
-    public class FlowData
+    public partial class FlowData
     {
         /// <summary>
         /// 構造体から観測データクラスコンストラクタ
@@ -21,6 +21,10 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK
             // each group of reads must stay after the assignment of its own byte. MeasureData is
             // copied as a signed 32-bit value with no scaling.
             byte work;
+            this.UnitState = flowData.UnitState;
+            this.InforState = flowData.InforState;
+            this.Indicator = flowData.Indicator;
+            this.InputButton = flowData.InputButton;
 
             //ユニット状態
             work = flowData.UnitState;

@@ -1,6 +1,5 @@
 using System;
 using Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw;
-using Omron.Evtarel.Modules.DisplacementSensorSDK.CommNet.Protocol.LumiEther;
 using Omron.Evtarel.Modules.DisplacementSensorSDK.Properties;
 using System.Text;
 
