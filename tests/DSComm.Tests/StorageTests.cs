@@ -50,7 +50,8 @@ namespace DSCommTests
                 Assert.All(label, v => Assert.InRange(v, 20000, 20009));
                 Assert.Equal(0, s.Comm.GetStorageData(DSComm.Out.O2, 2, 1, 2, out labelRange));
                 Assert.Equal(label.Skip(1), labelRange);
-                Assert.Equal(CommErr.ERR_PARAM, s.Comm.GetStorageData(DSComm.Out.O2, 2, 2, 2, out labelRange));
+                Assert.Equal(CommErr.ERR_PARAM, s.Comm.GetStorageStatus(3, out status, out count));
+                Assert.Equal(CommErr.ERR_PARAM, s.Comm.GetStorageData(DSComm.Out.O2, 3, out label));
 
                 Assert.Equal(0, s.Comm.ClearMemory());
                 s.Comm.GetStorageStatus(out status, out count);
