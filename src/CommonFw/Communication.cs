@@ -289,20 +289,20 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
             // 指定のポートで接続
             string ip = string.Format("{0}.{1}.{2}.{3}", ipAddress[0], ipAddress[1],
                                                                ipAddress[2], ipAddress[3]);
+            if (this.recvThread != null)
+            {
+                // A receive thread left from an earlier connection is stopped and joined
+                // before the socket is connected again, so it never reads the new connection.
+                this.endRecvThread = true;
+                this.recvThread.Join();
+                this.recvThread = null;
+            }
             // ipAddress must hold at least four bytes. Any non-negative result counts as connected
             // and is returned as 0.
             int ret = this.tcpComm.Connect(ip, portNo, receiveBuffSize);
             if (ret >= 0)
             {//接続成功
                 // 受信スレッド作成
-                if (this.recvThread != null)
-                {
-                    // A receive thread left from an earlier connection is stopped and joined
-                    // before a new one is created.
-                    this.endRecvThread = true;
-                    this.recvThread.Join();
-                    this.recvThread = null;
-                }
                 this.recvThread = new Thread(new ThreadStart(RecvThread));
                 this.recvThread.IsBackground = true;
                 this.recvThread.Name = "Recv Thread";

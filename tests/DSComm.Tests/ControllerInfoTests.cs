@@ -96,6 +96,7 @@ namespace DSCommTests
                 using (var client = listener.AcceptTcpClient())
                 {
                     var stream = client.GetStream();
+                    stream.ReadTimeout = 5000;
                     int b;
                     while ((b = stream.ReadByte()) >= 0 && b != Controller.ETX) { }
                     stream.ReadByte();
@@ -103,14 +104,20 @@ namespace DSCommTests
                     stream.Write(reply, 0, reply.Length);
                     Thread.Sleep(500);
                 }
-            });
+            }) { IsBackground = true };
             answer.Start();
-            using (var comm = new DSComm(DSComm.Version.ZW2))
+            try
             {
-                Assert.Equal(expected, comm.Open(Session.Loopback, null));
+                using (var comm = new DSComm(DSComm.Version.ZW2))
+                {
+                    Assert.Equal(expected, comm.Open(Session.Loopback, null));
+                }
+                answer.Join();
             }
-            answer.Join();
-            listener.Stop();
+            finally
+            {
+                listener.Stop();
+            }
         }
     }
 }

@@ -20,7 +20,9 @@ namespace DSCommTests
             Controller = new Controller { HardwareType = type, Delimiter = delimiter, StorageFormat = format, SystemError = error };
             Controller.Start();
             Comm = new DSComm(DSComm.Version.ZW2);
-            if (open) Assert.Equal(0, Comm.Open(Loopback, null));
+            int ret = open ? Comm.Open(Loopback, null) : 0;
+            if (ret != 0) Dispose();
+            Assert.Equal(0, ret);
         }
 
         /// <summary>Waits up to five seconds for a condition that another thread makes true.</summary>
