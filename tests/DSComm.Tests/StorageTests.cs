@@ -20,6 +20,20 @@ namespace DSCommTests
             Assert.Equal(0, comm.StopStorage());
         }
 
+        /// <summary>One run after a clearing start has no labels; a range past 0 reads it.</summary>
+        private static void ReadRangeOfOneRun(DSComm comm)
+        {
+            int status, count, labels;
+            int[] all, range;
+            Assert.Equal(0, comm.StartStorage(10, 6));
+            Assert.Equal(0, comm.StopStorage());
+            Assert.Equal(0, comm.GetStorageStatus(out status, out count, out labels));
+            Assert.Equal(new[] { 6, 0 }, new[] { count, labels });
+            Assert.Equal(0, comm.GetStorageData(DSComm.Out.O1, out all));
+            Assert.Equal(0, comm.GetStorageData(DSComm.Out.O1, 2, 3, out range));
+            Assert.Equal(all.Skip(2).Take(3), range);
+        }
+
         [Fact]
         public void EveryFormReadsWhatWasStored()
         {
@@ -56,6 +70,7 @@ namespace DSCommTests
                 Assert.Equal(0, s.Comm.ClearMemory());
                 s.Comm.GetStorageStatus(out status, out count);
                 Assert.Equal(0, count);
+                ReadRangeOfOneRun(s.Comm);
             }
         }
 
@@ -72,6 +87,7 @@ namespace DSCommTests
                 Assert.All(all, v => Assert.InRange(v, 40000, 40009));
                 Assert.Equal(0, s.Comm.GetStorageData(DSComm.Out.O4, out byLabel));
                 Assert.Equal(all.Skip(5), byLabel[1]);
+                ReadRangeOfOneRun(s.Comm);
             }
         }
 
