@@ -1050,6 +1050,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK
                 // blocks follow. Nothing is written to the controller until the model and version
                 // checks pass.
                 if (this.commLog == null || this.initial[0] == null || this.setting[0] == null || binaryData == null) { return (int)ErrorInfo.MethodExecFailed; } // for Unit Test
+                if (binaryData.Length < 1920) { return (int)ErrorInfo.InvalidParameter; }
 
                 // Obtain the sensor model the backup data was written from.
                 ushort modelNo = BitConverter.ToUInt16(binaryData, 2);
@@ -1120,6 +1121,11 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK
                     return (int)ErrorInfo.InvalidParameter;
                 }
 
+                // A buffer shorter than its layout (see the totals below) is refused before anything is written.
+                if (binaryData.Length < 1920 + (disDepSettingVal == 0 ? 8 * sensorBankDataSize : sensorBankDataSize + 8 * 1920))
+                {
+                    return (int)ErrorInfo.InvalidParameter;
+                }
                 // Setting of acquired data.
                 byte[] sensorSystemData = new byte[1920];
                 // The system block is always 1920 bytes, whatever the model, and it is written
@@ -1163,8 +1169,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK
                 {
                     // Otherwise there are nine units. Unit 0 has the model's bank size, and units
                     // 1 to 8 are 1920 bytes each. A ZW-8 buffer totals 1920 + 2688 + 8 × 1920 =
-                    // 19968 bytes, and a ZW-7 or ZW-5 buffer totals 19200. A shorter buffer makes
-                    // Array.Copy throw ArgumentException.
+                    // 19968 bytes, and a ZW-7 or ZW-5 buffer totals 19200.
                     unitNum = 9;
                     int bankIndex = 0;
                     // Processing unit 0 as the distance to data sharing.

@@ -29,7 +29,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK
             //ユニット状態
             work = flowData.UnitState;
             //計測エラー
-            this.LogErr = Convert.ToBoolean((work >> 7) & 0x01);
+            this.MeasureErr = Convert.ToBoolean((work >> 7) & 0x01);
 
             //インフォメーション状態
             work = flowData.InforState;
@@ -142,6 +142,10 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK
         /// ロギングエラー
         /// </summary>
         public bool LogErr { get; private set; }
+        /// <summary>
+        /// 計測エラー
+        /// </summary>
+        public bool MeasureErr { get; private set; }
         /// <summary>
         /// 同期フラグ
         /// </summary>

@@ -598,6 +598,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                     {
                         commLog.OutputStringLog(
                             string.Format("ret Error !! ret={0}", v));
+                        this.commandId = -1;
                         return v;
                     }
 
@@ -792,7 +793,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
             // 常に受信データを待つ
             while (true)
             {
-                // Exceptions are logged and the loop continues with DataPos unchanged.
+                // Exceptions are logged, the buffered data is dropped and the loop continues.
                 try
                 {
                     int ret;
@@ -913,7 +914,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                         }
 
                         // ノード番号の判定
-                        if (Convert.ToUInt16(Encoding.ASCII.GetString(tempRecvBuf, (int)RESPONSE_POS.NODE_NO, 2), 16)
+                        if (Convert.ToUInt16(Encoding.ASCII.GetString(tempRecvBuf, (int)RESPONSE_POS.NODE_NO, 2), 10)
                             != this.nodeNo)
                         {
                             // Same rule as for the BCC: a node mismatch waits for more data only
@@ -1087,6 +1088,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                 {
                     commLog.OutputStringLog(
                         string.Format("Error RecvThread() Exception {0}", exp.Message));
+                    DataPos = 0;
                 }
             }
         }

@@ -85,9 +85,10 @@ namespace DSCommTests
         }
 
         [Theory]
-        [InlineData("1001", CommErr.ERR_PARAM)]
-        [InlineData("2204", CommErr.ERR_RUN_MODE)]
-        public void NonzeroResponseCodeIsAnError(string responseCode, int expected)
+        [InlineData("1001", CommErr.ERR_PARAM, false)]
+        [InlineData("2204", CommErr.ERR_RUN_MODE, false)]
+        [InlineData("1001", CommErr.ERR_PARAM, true)]
+        public void NonzeroResponseCodeIsAnError(string responseCode, int expected, bool unreadableFrameFirst)
         {
             var listener = new TcpListener(IPAddress.Loopback, 9600);
             listener.Start();
@@ -100,6 +101,13 @@ namespace DSCommTests
                     int b;
                     while ((b = stream.ReadByte()) >= 0 && b != Controller.ETX) { }
                     stream.ReadByte();
+                    if (unreadableFrameFirst)
+                    {
+                        // A frame whose command field is not hex must be dropped, not kept in front of the reply.
+                        byte[] unreadable = Controller.Frame("ZZZZ", "0000", new byte[0]);
+                        stream.Write(unreadable, 0, unreadable.Length);
+                        Thread.Sleep(300);
+                    }
                     byte[] reply = Controller.Frame("0503", responseCode, new byte[0]);
                     stream.Write(reply, 0, reply.Length);
                     Thread.Sleep(500);
