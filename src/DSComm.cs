@@ -1121,7 +1121,8 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK
                     return (int)ErrorInfo.InvalidParameter;
                 }
 
-                // A buffer shorter than its layout (see the totals below) is refused before anything is written.
+                // A buffer shorter than its layout (see the totals below) is refused before anything
+                // is written.
                 if (binaryData.Length < 1920 + (disDepSettingVal == 0 ? 8 * sensorBankDataSize : sensorBankDataSize + 8 * 1920))
                 {
                     return (int)ErrorInfo.InvalidParameter;

@@ -103,7 +103,8 @@ namespace DSCommTests
                     stream.ReadByte();
                     if (unreadableFrameFirst)
                     {
-                        // A frame whose command field is not hex must be dropped, not kept in front of the reply.
+                        // A frame whose command field is not hex must be dropped, not kept in
+                        // front of the reply.
                         byte[] unreadable = Controller.Frame("ZZZZ", "0000", new byte[0]);
                         stream.Write(unreadable, 0, unreadable.Length);
                         Thread.Sleep(300);
