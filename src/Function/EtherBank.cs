@@ -35,10 +35,10 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             int adr;             //バンクNo.clear
             byte[] writeData;    //書込みデータ
 
-            // Missing model or comm parts give the error code 303433730 instead of an exception.
+            // Missing model or comm parts give ErrCommonBadArgument instead of an exception.
             if ((model == null) || (model.comm == null) || (model.commId == null))
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             id = (byte)0x58;
@@ -47,7 +47,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             writeData = new byte[0];
             if (writeData == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             return model.comm.SendRecv(model.commId.CmdExecRequest, id, unitNo, adr, writeData, out recvData);
@@ -66,7 +66,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             if ((model == null) || (model.comm == null) || (model.commId == null))
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             id = (byte)0x5C;
@@ -78,7 +78,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             writeData = new byte[0];
             if (writeData == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             return model.comm.SendRecv(model.commId.CmdExecRequest, id, unitNo, adr, writeData, out recvData);
@@ -98,7 +98,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             byte[] byte16;         //バイト配列
             if ((model == null) || (model.comm == null) || (model.commId == null))
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             // The parameter address is a base plus the bank number, one address per bank.
@@ -111,7 +111,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             {
                 if (recvData == null)
                 {
-                    return 303433730;
+                    return ErrInfo.ErrCommonBadArgument;
                 }
 
                 // The reply has a 12-byte header, then the text as ASCII hex pairs, one byte per
@@ -142,14 +142,14 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             if ((model == null) || (model.comm == null) || (model.commId == null))
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             // The limit is 16 characters: 16 chars × 2 UTF-16 bytes × 2 hex digits = 64, the size
             // of writeData.
             if (bankName.Length > 0x10)
             {
-                return 17303056;
+                return ErrInfo.ErrAppFileReadBadParam;
             }
 
             adr = 41184 + bankNo;
@@ -159,7 +159,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             writeData = new byte[64];
             if (writeData == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             byte[] asciiData;
@@ -191,7 +191,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             if ((model == null) || (model.comm == null))
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             // The bank switch is a plain ASCII text command sent through SendDataNoProtocol.
@@ -218,7 +218,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             if ((model == null) || (model.comm == null))
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             cmd = "BG";
@@ -231,17 +231,17 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
                 {
                     if (recvData == null)
                     {
-                        return 303433730;
+                        return ErrInfo.ErrCommonBadArgument;
                     }
 
                     // A reply under 2 bytes, or one starting with "ER", is treated as a failure.
                     if (recvData.Length < 2)
                     {
-                        return 17303056;
+                        return ErrInfo.ErrAppFileReadBadParam;
                     }
                     else if (((char)recvData[0] == 'E') && ((char)recvData[1] == 'R'))
                     {
-                        return 17303056;
+                        return ErrInfo.ErrAppFileReadBadParam;
                     }
                     else
                     {

@@ -43,7 +43,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             if ((model == null) || (model.comm == null))
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             // 切断メソッドの格納
@@ -103,7 +103,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
         {
             if ((model == null) || (model.comm == null))
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             // This only disconnects when connected and always returns 0, so calling it twice
@@ -136,7 +136,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
         {
             if ((model == null) || (model.comm == null))
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             // No range check: any value, including zero or negative, is stored as given.
@@ -153,7 +153,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             model = string.Empty;            //センサモデル
             if ((this.model == null) || (this.model.comm == null) || (this.model.commId == null))
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             int ret = this.model.comm.SendRecv(this.model.commId.CmdReadInfomation, out recvData);
@@ -162,7 +162,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             {
                 if (recvData == null)
                 {
-                    return 303433730;
+                    return ErrInfo.ErrCommonBadArgument;
                 }
 
                 // The whole reply is read as ASCII with trailing NULs trimmed. No header is
@@ -181,7 +181,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             typeName = string.Empty;     //センサタイプ名
             if ((model == null) || (model.comm == null) || (model.commId == null))
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             int ret = model.comm.SendRecv(model.commId.CmdReadProperty, out recvData);        //機種情報読出し
@@ -190,7 +190,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             {
                 if (recvData == null)
                 {
-                    return 303433730;
+                    return ErrInfo.ErrCommonBadArgument;
                 }
 
                 // Only the first 10 bytes are used and trailing padding is kept. A reply shorter
@@ -231,7 +231,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             if ((model == null) || (model.comm == null) || (model.commId == null))
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             adr = 40997;
@@ -243,7 +243,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             {
                 if (recvData == null)
                 {
-                    return 303433730;
+                    return ErrInfo.ErrCommonBadArgument;
                 }
 
                 // The hex pairs after the 12-byte header are copied in reverse pair order into a
@@ -283,7 +283,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             if ((model == null) || (model.comm == null) || (model.commId == null))
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             adr = 41005;
@@ -295,7 +295,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             {
                 if (recvData == null)
                 {
-                    return 303433730;
+                    return ErrInfo.ErrCommonBadArgument;
                 }
 
                 // This is the same hex-pair decoding as the bank name, but read as single-byte
@@ -326,7 +326,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             if ((model == null) || (model.comm == null) || (model.commId == null))
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             adr = 41004;
@@ -338,7 +338,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             {
                 if (recvData == null)
                 {
-                    return 303433730;
+                    return ErrInfo.ErrCommonBadArgument;
                 }
 
                 // There is one byte per hex pair after the 12-byte header, so "00A1" gives {0x00,
@@ -367,7 +367,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             if ((model == null) || (model.comm == null) || (model.commId == null))
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             adr = 41003;
@@ -379,7 +379,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             {
                 if (recvData == null)
                 {
-                    return 303433730;
+                    return ErrInfo.ErrCommonBadArgument;
                 }
 
                 byte[] byte16 = new byte[(recvData.Length - 12) / 2];

@@ -28,11 +28,11 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
         {
             data = 0;
 
-            // 303433730 is the status returned here whenever the connection objects or the reply
-            // are missing; callers compare against it, so keep the value.
+            // ErrCommonBadArgument is the status returned here whenever the connection objects or
+            // the reply are missing; callers compare against it, so keep the value.
             if (model == null || model.comm == null || model.commId == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             int goki = model.comm.GokiNo;
@@ -44,7 +44,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             {
                 if (this.recvData == null)
                 {
-                    return 303433730;
+                    return ErrInfo.ErrCommonBadArgument;
                 }
 
                 // The reply holds 12 bytes before the value, which follows as ASCII hex text.
@@ -62,7 +62,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             if (model == null || model.comm == null || model.commId == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             int goki = model.comm.GokiNo;
@@ -72,7 +72,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             {
                 if (this.recvData == null)
                 {
-                    return 303433730;
+                    return ErrInfo.ErrCommonBadArgument;
                 }
 
                 data = Convert.ToUInt16(Encoding.ASCII.GetString(this.recvData, 12, 4), 16);
@@ -87,7 +87,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             if (model == null || model.comm == null || model.commId == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             int goki = model.comm.GokiNo;
@@ -97,7 +97,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             {
                 if (this.recvData == null)
                 {
-                    return 303433730;
+                    return ErrInfo.ErrCommonBadArgument;
                 }
 
                 // The value is 8 ASCII hex digits from offset 12, so "FFFFFFFE" gives -2 here and
@@ -114,7 +114,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             if (model == null || model.comm == null || model.commId == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             int goki = model.comm.GokiNo;
@@ -124,7 +124,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             {
                 if (this.recvData == null)
                 {
-                    return 303433730;
+                    return ErrInfo.ErrCommonBadArgument;
                 }
 
                 data = Convert.ToUInt32(Encoding.ASCII.GetString(this.recvData, 12, 8), 16);
@@ -138,7 +138,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             if (model == null || model.comm == null || model.commId == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             int goki = model.comm.GokiNo;
@@ -148,7 +148,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             {
                 if (this.recvData == null)
                 {
-                    return 303433730;
+                    return ErrInfo.ErrCommonBadArgument;
                 }
 
                 // Each payload byte arrives as two hex characters after the 12-byte header. A
@@ -172,7 +172,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
         {
             if (model == null || model.comm == null || model.commId == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             int result = 0;
@@ -204,7 +204,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
         {
             if (model == null || model.comm == null || model.commId == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             int result = 0;
@@ -232,7 +232,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
         {
             if (model == null || model.comm == null || model.commId == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             int result = 0;
@@ -261,7 +261,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
         {
             if (model == null || model.comm == null || model.commId == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             int result = 0;
@@ -284,7 +284,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
         {
             if (data == null || model == null || model.comm == null || model.commId == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             int goki = model.comm.GokiNo;
@@ -306,7 +306,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
         {
             if (model == null || model.comm == null || model.commId == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             byte cmd1 = 160;
@@ -321,7 +321,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
         {
             if (model == null || model.comm == null || model.commId == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             byte cmd1 = 85;
@@ -337,7 +337,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
         {
             if (model == null || model.comm == null || model.commId == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             byte cmd1 = 87;
@@ -353,7 +353,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             if (model == null || model.comm == null || model.commId == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             int sysNo = 41168;
@@ -364,7 +364,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             {
                 if (this.recvData == null)
                 {
-                    return 303433730;
+                    return ErrInfo.ErrCommonBadArgument;
                 }
 
                 // The name is UTF-16 text packed as two hex characters per byte. The zero padding
@@ -385,14 +385,14 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
         {
             if (model == null || model.comm == null || model.commId == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
-            // A null name throws here instead of returning a status. 17303056 is the status used
-            // for input out of range.
+            // A null name throws here instead of returning a status. ErrAppFileReadBadParam is the
+            // status used for input out of range.
             if (sensorName.Length > 16) // 最長16文字まで
             {
-                return 17303056;
+                return ErrInfo.ErrAppFileReadBadParam;
             }
 
             int sysNo = 41168;
@@ -441,7 +441,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
         {
             if (model == null || model.comm == null || model.commId == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             byte cmd1 = 83;
@@ -463,7 +463,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
         {
             if (model == null || model.comm == null || model.commId == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             // UpdateSensorSoftSub changes commTimeOut for each step. Saving both settings first
@@ -481,14 +481,14 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
         {
             if (data == null || model == null || model.comm == null || model.commId == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             // The first 13 bytes are three 4-byte size fields plus a flag byte, so anything
             // shorter cannot be parsed.
             if (data.Length < 13)
             {
-                return 17303056;
+                return ErrInfo.ErrAppFileReadBadParam;
             }
 
             // Each size is 8 BCD digits, one per nibble. Bytes 00 01 23 45 give 12345, and the
@@ -503,7 +503,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             // sizes 100, 200 and 300, the length must be 632.
             if ((offset + headerSize + bootDataSize + mainDataSize) != data.Length)
             {
-                return 17303056;
+                return ErrInfo.ErrAppFileReadBadParam;
             }
 
             byte[] headerData = new byte[headerSize];
@@ -709,7 +709,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             if (model == null || model.comm == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             // This uses a plain text command with no protocol framing, so commId is not needed and
@@ -723,14 +723,14 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
                 {
                     if (this.recvData == null)
                     {
-                        return 303433730;
+                        return ErrInfo.ErrCommonBadArgument;
                     }
 
                     // A reply starting with "ER" ("E" 0x45, "R" 0x52) is a sensor error and maps
                     // to the input-out-of-range status.
                     if (this.recvData.Length >= 2 && this.recvData[0] == 0x45 && this.recvData[1] == 0x52)
                     {
-                        return 17303056;
+                        return ErrInfo.ErrAppFileReadBadParam;
                     }
 
                     string tmp = Encoding.ASCII.GetString(this.recvData).TrimEnd('\0', '\r', '\n');
@@ -747,7 +747,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
         {
             if (model == null || model.comm == null)
             {
-                return 303433730;
+                return ErrInfo.ErrCommonBadArgument;
             }
 
             string sHeadData = $"YS {dataNo} {value}";
