@@ -236,7 +236,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             adr = 40997;
             unitNo = model.comm.GokiNo;
-            size = 32771;
+            size = (int)DataType.WORD3;
 
             ret = model.comm.SendRecv(model.commId.CmdReadParameter, adr, unitNo, size, out recvData);     //バージョン読出し
             if (ret == 0)
@@ -288,7 +288,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             adr = 41005;
             unitNo = model.comm.GokiNo;
-            size = 32776;
+            size = (int)DataType.WORD8;
 
             ret = model.comm.SendRecv(model.commId.CmdReadParameter, adr, unitNo, size, out recvData);
             if (ret == 0)
@@ -331,7 +331,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             adr = 41004;
             unitNo = model.comm.GokiNo;
-            size = 32771;
+            size = (int)DataType.WORD3;
 
             ret = model.comm.SendRecv(model.commId.CmdReadParameter, adr, unitNo, size, out recvData);
             if (ret == 0)
@@ -372,7 +372,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             adr = 41003;
             unitNo = model.comm.GokiNo;
-            size = 32771;
+            size = (int)DataType.WORD3;
 
             ret = model.comm.SendRecv(model.commId.CmdReadParameter, adr, unitNo, size, out recvData);
             if (ret == 0)

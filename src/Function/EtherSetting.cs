@@ -51,7 +51,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             // 0x0201.
             int memID = 0xC000 + dataNo;
             int execID = (unitNo << 8) + (int)this.model.comm.GokiNo;
-            int dataType = 0x8001;
+            int dataType = (int)DataType.WORD1;
             int ret = this.model.comm.SendRecv(
               this.model.commId.CmdReadParameter,
               memID,
@@ -91,7 +91,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             int memID = 0xC000 + dataNo;
             int execID = (unitNo << 8) + (int)this.model.comm.GokiNo;
-            int dataType = 0x8001;
+            int dataType = (int)DataType.WORD1;
             int ret = this.model.comm.SendRecv(
               this.model.commId.CmdReadParameter,
               memID,
@@ -144,7 +144,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             int ret = ErrInfo.Normal;
             int memID = 0xC000 + dataNo;
             int execID = (unitNo << 8) + (int)this.model.comm.GokiNo;
-            int dataType = 0x8001;
+            int dataType = (int)DataType.WORD1;
             // The value is sent as 8 uppercase hex characters. A negative int is written in two's
             // complement, for example -1 becomes "FFFFFFFF".
             byte[] paramData = System.Text.Encoding.ASCII.GetBytes(String.Format("{0:X8}", data));
@@ -206,7 +206,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             int ret = ErrInfo.Normal;
             int memID = 0xC000 + dataNo;
             int execID = (unitNo << 8) + (int)this.model.comm.GokiNo;
-            int dataType = 0x8001;
+            int dataType = (int)DataType.WORD1;
             byte[] paramData = System.Text.Encoding.ASCII.GetBytes(String.Format("{0:X8}", data));
             if (noSync)
             {

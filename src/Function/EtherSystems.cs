@@ -36,9 +36,9 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             }
 
             int goki = model.comm.GokiNo;
-            // 32769 selects the 16-bit parameter form, which carries 4 hex digits; the int and
-            // uint overloads use 32770 with 8 digits.
-            int dataType = 32769;
+            // WORD1 selects the 16-bit parameter form, which carries 4 hex digits; the int and
+            // uint overloads use WORD2 with 8 digits.
+            int dataType = (int)DataType.WORD1;
             int result = model.comm.SendRecv(model.commId.CmdReadParameter, sysNo, goki, dataType, out this.recvData);
             if (result == 0)
             {
@@ -66,7 +66,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             }
 
             int goki = model.comm.GokiNo;
-            int dataType = 32769;
+            int dataType = (int)DataType.WORD1;
             int result = model.comm.SendRecv(model.commId.CmdReadParameter, sysNo, goki, dataType, out this.recvData);
             if (result == 0)
             {
@@ -91,7 +91,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             }
 
             int goki = model.comm.GokiNo;
-            int dataType = 32770;
+            int dataType = (int)DataType.WORD2;
             int result = model.comm.SendRecv(model.commId.CmdReadParameter, sysNo, goki, dataType, out this.recvData);
             if (result == 0)
             {
@@ -118,7 +118,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             }
 
             int goki = model.comm.GokiNo;
-            int dataType = 32770;
+            int dataType = (int)DataType.WORD2;
             int result = model.comm.SendRecv(model.commId.CmdReadParameter, sysNo, goki, dataType, out this.recvData);
             if (result == 0)
             {
@@ -142,7 +142,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             }
 
             int goki = model.comm.GokiNo;
-            int dataType = 32770;
+            int dataType = (int)DataType.WORD2;
             int result = model.comm.SendRecv(model.commId.CmdReadParameter, sysNo, goki, dataType, out this.recvData);
             if (result == 0)
             {
@@ -177,7 +177,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             int result = 0;
             int goki = model.comm.GokiNo;
-            int dataType = 32769;
+            int dataType = (int)DataType.WORD1;
             // The value goes out as upper-case hex text padded to 4 digits, so -1 is sent as
             // "FFFF" and 10 as "000A".
             byte[] sendData = Encoding.ASCII.GetBytes(string.Format("{0:X4}", data));
@@ -209,7 +209,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             int result = 0;
             int goki = model.comm.GokiNo;
-            int dataType = 32769;
+            int dataType = (int)DataType.WORD1;
             byte[] sendData = Encoding.ASCII.GetBytes(string.Format("{0:X4}", data));
             if (noSync)
             {
@@ -237,7 +237,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             int result = 0;
             int goki = model.comm.GokiNo;
-            int dataType = 32770;
+            int dataType = (int)DataType.WORD2;
             // Pads to 8 hex digits, so 255 is sent as "000000FF" and -1 as "FFFFFFFF".
             byte[] sendData = Encoding.ASCII.GetBytes(string.Format("{0:X8}", data));
             if (noSync)
@@ -266,7 +266,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             int result = 0;
             int goki = model.comm.GokiNo;
-            int dataType = 32770;
+            int dataType = (int)DataType.WORD2;
             byte[] sendData = Encoding.ASCII.GetBytes(string.Format("{0:X8}", data));
             if (noSync)
             {
@@ -288,7 +288,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             }
 
             int goki = model.comm.GokiNo;
-            int dataType = 32770;
+            int dataType = (int)DataType.WORD2;
             // Every byte becomes two ASCII hex characters, so { 0x0A, 0xFF } is sent as "0AFF". An
             // empty array sends an empty payload.
             byte[] sendData = new byte[data.Length * 2];
