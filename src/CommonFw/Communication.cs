@@ -1034,10 +1034,10 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                             this.commLog.OutputStringLog(
                                 string.Format("CommandID Error cmdId=0x{0,4:x} this.commandId=0x{1,4:x}",
                                     cmdId, this.commandId));
-                            byte[] dumbBuf = new byte[DataPos];
-                            Array.Copy(tempRecvBuf, dumbBuf, DataPos);
+                            byte[] dumpBuf = new byte[DataPos];
+                            Array.Copy(tempRecvBuf, dumpBuf, DataPos);
                             DataPos = 0;
-                            this.commLog.OutputCommandLog(ret, (int)cmdId, dumbBuf);
+                            this.commLog.OutputCommandLog(ret, (int)cmdId, dumpBuf);
                         }
                     }
                     else
@@ -1659,24 +1659,24 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
         /// <returns>エラー番号</returns>
         internal int GetCommDelimtCode(out int code)
         {
-            byte[] dummy;
+            byte[] recvData;
             // code stays 0 (CR) when the read fails.
             code = 0;
             int ret = (int)DisplacementSensorSDK.SENSOR_ERROR_LIST.SENSOR_OK;
 
             // 通信デリミタを取得する
-            int numb = this.GokiNo;
-            // The request carries area, GokiNo and address in that order, four hex digits each.
-            int address = 0x8001;
-            int area = 0xa034;
+            int goki = this.GokiNo;
+            // The request carries sysNo, GokiNo and dataType in that order, four hex digits each.
+            int dataType = (int)DataType.WORD1;
+            int sysNo = 0xa034;
             // The delimiter is the four hex characters at offset 12 of the reply data, so that
             // data must be at least 16 bytes; "0002" gives 2. Convert.ToInt16 reads "FFFF" as -1,
             // which falls into the CR case.
-            ret = SendRecv(this.commId.CmdReadParameter, area, numb, address, out dummy);
+            ret = SendRecv(this.commId.CmdReadParameter, sysNo, goki, dataType, out recvData);
 
             // 応答の16進数文字列を数値形式に変換
             if (ret == 0)
-                code = Convert.ToInt16(Encoding.ASCII.GetString(dummy, 12, 4), 16);
+                code = Convert.ToInt16(Encoding.ASCII.GetString(recvData, 12, 4), 16);
 
             return ret;
         }
