@@ -606,7 +606,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                     if (recvdata[0] != STX)
                     {
                         commLog.OutputStringLog(
-                            string.Format("STX Error !!"));
+                            "STX Error !!");
                         return (int)DisplacementSensorSDK.SENSOR_ERROR_LIST.SENSOR_CANNOT_RECEIVE;
                     }
                     //ｴﾗｰｺｰﾄﾞを判定する
@@ -653,7 +653,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                 return (int)DisplacementSensorSDK.SENSOR_ERROR_LIST.SENSOR_NG;
 
             commLog.OutputStringLog(
-                    string.Format("lockSend start", "lockSend start"));
+                    "lockSend start");
             lock (lockSend)
             {
                 // 送信処理
@@ -850,7 +850,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                         if (DataPos < 9)
                         {
                             this.commLog.OutputStringLog(
-                                string.Format("Add Recv(Defect Length) !!"));
+                                "Add Recv(Defect Length) !!");
                             continue;
                         }
 
@@ -868,7 +868,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                                 if (tempRecvBuf[(int)RESPONSE_POS.DATA + dataTopOffset] != ETX)
                                 {
                                     this.commLog.OutputStringLog(
-                                        string.Format("ETX Error !!"));
+                                        "ETX Error !!");
                                     DataPos = 0;
                                     continue;
                                 }
@@ -877,14 +877,14 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                             else if (tempRecvBuf[DataPos - 2] != ETX)
                             {
                                 this.commLog.OutputStringLog(
-                                    string.Format("Add Logging Recv(No ETX) !!"));
+                                    "Add Logging Recv(No ETX) !!");
                                 continue;
                             }
                         }
                         else if (tempRecvBuf[DataPos - 2] != ETX)
                         {
                             this.commLog.OutputStringLog(
-                                string.Format("Add Recv(No ETX) !!"));
+                                "Add Recv(No ETX) !!");
                             continue;
                         }
 
@@ -901,13 +901,13 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                             if (DataPos < this.expectedRecvSize)
                             {
                                 this.commLog.OutputStringLog(
-                                    string.Format("Add Recv(No BCC) !!"));
+                                    "Add Recv(No BCC) !!");
                                 continue;
                             }
                             else
                             {
                                 this.commLog.OutputStringLog(
-                                    string.Format("BCC Error !!"));
+                                    "BCC Error !!");
                                 DataPos = 0;
                                 continue;
                             }
@@ -922,13 +922,13 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                             if (DataPos < this.expectedRecvSize)
                             {
                                 this.commLog.OutputStringLog(
-                                    string.Format("Add Recv(No Node No.) !!"));
+                                    "Add Recv(No Node No.) !!");
                                 continue;
                             }
                             else
                             {
                                 this.commLog.OutputStringLog(
-                                    string.Format("Node No. Error !!"));
+                                    "Node No. Error !!");
                                 DataPos = 0;
                                 continue;
                             }
@@ -947,7 +947,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                             // ERR, which becomes SENSOR_CANNOT_RECEIVE.
                             default:
                                 this.commLog.OutputStringLog(
-                                    string.Format("End Code Error !!"));
+                                    "End Code Error !!");
                                 DataPos = 0;
                                 checkRecvState = CHECK_RECV_STATE.ERR;
                                 continue;
@@ -959,7 +959,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                             // A reply shorter than 17 bytes (data offset plus ETX and BCC) ends
                             // the wait with ERR.
                             this.commLog.OutputStringLog(
-                                string.Format("Recv Length Error !!"));
+                                "Recv Length Error !!");
                             DataPos = 0;
                             checkRecvState = CHECK_RECV_STATE.ERR;
                             continue;
@@ -970,7 +970,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                             if (DataPos < this.expectedRecvSize)
                             {
                                 this.commLog.OutputStringLog(
-                                    string.Format("Add Recv(No Recv Size.) !!"));
+                                    "Add Recv(No Recv Size.) !!");
                                 continue;
                             }
                         }
@@ -998,7 +998,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                             if (DataPos < (int)RESPONSE_POS.DATA + dataTopOffset + 2)
                             {
                                 this.commLog.OutputStringLog(
-                                    string.Format("Add Logging Recv(Defect Length) !!"));
+                                    "Add Logging Recv(Defect Length) !!");
                                 continue;
                             }
 
@@ -1198,19 +1198,19 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                 {
                     // A block is SOH, block number, complement, 128 data bytes, CRC high byte and
                     // CRC low byte: 133 bytes. Unused data bytes in the last block stay 0x00.
-                    byte[] sendPackData = new byte[(int)(3 + 128 + 2)];     // XModemパケット
+                    byte[] sendPackData = new byte[3 + 128 + 2];     // XModemパケット
                     // Once every byte has been sent, the packet becomes a single EOT. For 300
                     // bytes, blocks 0..2 carry 128, 128 and 44 bytes, and blockNo 3 (offset 384)
                     // sends EOT.
                     if ((blockNo * 128) >= sendData.Length)
                     {
                         // 全データ送信後はEOT送信
-                        sendPackData = new byte[] { 0x04 };
+                        sendPackData = new byte[] { EOT };
                     }
                     else
                     {
                         // SOH（1Byte）
-                        sendPackData[0] = 0x01;
+                        sendPackData[0] = SOH;
                         // No.（1Byte）
                         sendPackData[1] = (byte)(((blockNo + 1) % 256));
                         // iNo.(1Byte)
@@ -1249,7 +1249,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                     do
                     {
                         // Each reply wait gets 10 s, and commTimeOut is restored right after.
-                        this.commTimeOut = (int)(10 * 1000);    // タイムアウトを１０秒指定
+                        this.commTimeOut = 10 * 1000;    // タイムアウトを１０秒指定
                         ret = RecvData(out tempRecvData);
                         this.commTimeOut = orgCommTimeOut;
                         if (ret == (int)DisplacementSensorSDK.SENSOR_ERROR_LIST.SENSOR_TIMEOUT)
@@ -1281,7 +1281,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                             case ACK:      // ACKを届いたから次ステップ
                                 // An ACK for the EOT packet ends the transfer; data packets start
                                 // with SOH, so the first byte tells the two apart.
-                                if (sendPackData[0] == 0x04)
+                                if (sendPackData[0] == EOT)
                                 {
                                     // 送信終了して終わる
                                     return (int)DisplacementSensorSDK.SENSOR_ERROR_LIST.SENSOR_OK;
@@ -1376,7 +1376,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                     {
                         switch (tempRecvData[0])
                         {
-                            case 0x04:      // EOTだった
+                            case EOT:      // EOTだった
                                 isFirstTime = false;
                                 retryCount = 0;
                                 cancelCount = 0;
@@ -1393,19 +1393,19 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                                     Array.Copy(tempRecv2Data, recvData, recvData.Length);
 
                                     // ACKを応答して終わる
-                                    sendData = new byte[] { 0x06 };
+                                    sendData = new byte[] { ACK };
                                     ret = SendData(sendData);
                                     return ret;     // 成 or 失 終了
                                 }
                                 // NAK応答
-                                sendData = new byte[] { 0x15 };
+                                sendData = new byte[] { NAK };
                                 ret = SendData(sendData);
                                 if (ret != (int)DisplacementSensorSDK.SENSOR_ERROR_LIST.SENSOR_OK)
                                 {
                                     return ret;
                                 }
                                 break;
-                            case 0x01:
+                            case SOH:
                                 // A block is accepted only when the message is exactly 133 bytes,
                                 // its CRC matches bytes 131 and 132 read high byte first, and byte
                                 // 1 equals the complement of byte 2. The byte cast is needed
@@ -1432,7 +1432,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                                         cancelCount = 0;
                                         eotCount = 0;
                                         // ACK応答
-                                        sendData = new byte[] { 0x06 };
+                                        sendData = new byte[] { ACK };
                                         ret = SendData(sendData);
                                         if (ret != (int)DisplacementSensorSDK.SENSOR_ERROR_LIST.SENSOR_OK)
                                         {
@@ -1446,7 +1446,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                                         {
                                             // Any other block number ends the transfer: CAN is
                                             // sent ten times, with the send results not checked.
-                                            sendData = new byte[] { 0x18 };
+                                            sendData = new byte[] { CAN };
                                             SendData(sendData);
                                         }
                                         return (int)DisplacementSensorSDK.SENSOR_ERROR_LIST.SENSOR_CANNOT_RECEIVE;
@@ -1465,7 +1465,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                                         return (int)DisplacementSensorSDK.SENSOR_ERROR_LIST.SENSOR_CANNOT_RECEIVE;
                                     }
                                     // NAK
-                                    sendData = new byte[] { 0x15 };
+                                    sendData = new byte[] { NAK };
                                     ret = SendData(sendData);
                                     if (ret != (int)DisplacementSensorSDK.SENSOR_ERROR_LIST.SENSOR_OK)
                                     {
@@ -1473,7 +1473,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                                     }
                                 }
                                 break;
-                            case 0x18:
+                            case CAN:
                                 isFirstTime = false;
                                 retryCount = 0;
                                 eotCount = 0;
@@ -1484,7 +1484,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                                     return (int)DisplacementSensorSDK.SENSOR_ERROR_LIST.SENSOR_CANNOT_RECEIVE;
                                 }
                                 // NAK応答
-                                sendData = new byte[] { 0x15 };
+                                sendData = new byte[] { NAK };
                                 ret = SendData(sendData);
                                 if (ret != (int)DisplacementSensorSDK.SENSOR_ERROR_LIST.SENSOR_OK)
                                 {
@@ -1519,7 +1519,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.CommonFw
                         else
                         {
                             // 再送要求
-                            sendData = new byte[] { 0x15 };
+                            sendData = new byte[] { NAK };
                         }
 
                         ret = SendData(sendData);
