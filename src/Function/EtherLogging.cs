@@ -305,7 +305,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             {
                 // One slot per possible label number, indexed by label number minus one. Labels
                 // not present stay null.
-                data = new int[16777215][];
+                data = new int[DSComm.LABELNO_MAX][];
                 if (data == null)
                 {
                     return ErrInfo.ErrCommonBadArgument;
@@ -313,7 +313,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
                 if (listData != null && listData.Length > 0)
                 {
-                    for (int i = 0; i < 16777215; i++)
+                    for (int i = 0; i < DSComm.LABELNO_MAX; i++)
                     {
                         if (listData[i] != null)
                         {
@@ -433,7 +433,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             int dataCount = 20000;
             if (multiLabelFlag)
             {
-                listData = new List<int>[16777215];
+                listData = new List<int>[DSComm.LABELNO_MAX];
             }
             else
             {
