@@ -41,7 +41,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
                 return ErrInfo.ErrCommonBadArgument;
             }
 
-            id = (byte)0x58;
+            id = 0x58;
             unitNo = (byte)model.comm.GokiNo;
             adr = 0;
             writeData = new byte[0];
@@ -69,7 +69,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
                 return ErrInfo.ErrCommonBadArgument;
             }
 
-            id = (byte)0x5C;
+            id = 0x5C;
             unitNo = (byte)model.comm.GokiNo;
             // The source bank goes in the upper byte and the destination in the low byte, so src 2
             // and dst 5 give 0x0205 = 517. The destination must be 0 to 255, or its upper bits mix
@@ -167,7 +167,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             // GetBankName trims as NUL.
             for (int i = 0; i < writeData.Length; i++)
             {
-                writeData[i] = (byte)0x30; //30h埋め
+                writeData[i] = 0x30; //30h埋め
             }
             asciiData = Encoding.Unicode.GetBytes(bankName);
             for (int i = 0; i < asciiData.Length; ++i)
@@ -239,7 +239,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
                     {
                         return ErrInfo.ErrAppFileReadBadParam;
                     }
-                    else if (((char)recvData[0] == 'E') && ((char)recvData[1] == 'R'))
+                    else if ((recvData[0] == 'E') && (recvData[1] == 'R'))
                     {
                         return ErrInfo.ErrAppFileReadBadParam;
                     }

@@ -845,7 +845,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             }
 
             //計測周期[μsec] * (プリスケール値[1～] + lowメインカウンタ値[0]) * hiメインカウンタ値[1～]/1000
-            waitTime = ((int)((long)measBaseCycle * (prescale + 1) * (long)hiMainCounter / 1000) + 500/* マージン */);
+            waitTime = ((int)((long)measBaseCycle * (prescale + 1) * hiMainCounter / 1000) + 500/* マージン */);
 
             return ErrInfo.Normal;
         }

@@ -50,7 +50,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             // in the upper byte and GokiNo in the low byte; for example, unit 2 and GokiNo 1 give
             // 0x0201.
             int memID = 0xC000 + dataNo;
-            int execID = (unitNo << 8) + (int)this.model.comm.GokiNo;
+            int execID = (unitNo << 8) + this.model.comm.GokiNo;
             int dataType = (int)DataType.WORD1;
             int ret = this.model.comm.SendRecv(
               this.model.commId.CmdReadParameter,
@@ -68,7 +68,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
                 }
 
                 //this.model.comm.SensorSettingEtherを参照してASCIIで数値変換
-                data = (Int32)Convert.ToInt32(System.Text.Encoding.ASCII.GetString(this.recvData, 12, 8), 16);
+                data = Convert.ToInt32(System.Text.Encoding.ASCII.GetString(this.recvData, 12, 8), 16);
             }
 
             return ret;
@@ -90,7 +90,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
             }
 
             int memID = 0xC000 + dataNo;
-            int execID = (unitNo << 8) + (int)this.model.comm.GokiNo;
+            int execID = (unitNo << 8) + this.model.comm.GokiNo;
             int dataType = (int)DataType.WORD1;
             int ret = this.model.comm.SendRecv(
               this.model.commId.CmdReadParameter,
@@ -143,7 +143,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             int ret = ErrInfo.Normal;
             int memID = 0xC000 + dataNo;
-            int execID = (unitNo << 8) + (int)this.model.comm.GokiNo;
+            int execID = (unitNo << 8) + this.model.comm.GokiNo;
             int dataType = (int)DataType.WORD1;
             // The value is sent as 8 uppercase hex characters. A negative int is written in two's
             // complement, for example -1 becomes "FFFFFFFF".
@@ -205,7 +205,7 @@ namespace Omron.Evtarel.Modules.DisplacementSensorSDK.Function
 
             int ret = ErrInfo.Normal;
             int memID = 0xC000 + dataNo;
-            int execID = (unitNo << 8) + (int)this.model.comm.GokiNo;
+            int execID = (unitNo << 8) + this.model.comm.GokiNo;
             int dataType = (int)DataType.WORD1;
             byte[] paramData = System.Text.Encoding.ASCII.GetBytes(String.Format("{0:X8}", data));
             if (noSync)
