@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DSCommTests
 {
-    /// <summary>Job 10: backup and restore over XMODEM.</summary>
+    /// <summary>Backup and restore over XMODEM.</summary>
     public class BackupTests
     {
         [Fact]

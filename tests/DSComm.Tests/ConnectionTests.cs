@@ -10,7 +10,7 @@ using Xunit;
 
 namespace DSCommTests
 {
-    /// <summary>Jobs 1, 2, 3 and 14: connecting, the disconnect notice, timeouts and DSComm.ini.</summary>
+    /// <summary>Connecting, the disconnect notice, timeouts and DSComm.ini.</summary>
     public class ConnectionTests
     {
         [Fact]

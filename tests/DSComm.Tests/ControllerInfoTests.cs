@@ -8,7 +8,7 @@ using Xunit;
 
 namespace DSCommTests
 {
-    /// <summary>Jobs 4 and 5: controller information, restart and settings; framing errors.</summary>
+    /// <summary>Controller information, restart and settings; framing errors.</summary>
     public class ControllerInfoTests
     {
         [Fact]

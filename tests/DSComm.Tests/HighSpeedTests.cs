@@ -6,7 +6,7 @@ using Xunit;
 
 namespace DSCommTests
 {
-    /// <summary>Job 13: high-speed data, streamed and single.</summary>
+    /// <summary>High-speed data, streamed and single.</summary>
     public class HighSpeedTests
     {
         private static readonly bool[] OutputsOneAndTwo = { true, true, false, false };

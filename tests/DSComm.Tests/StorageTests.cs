@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DSCommTests
 {
-    /// <summary>Job 12: internal storage, in text and in binary form.</summary>
+    /// <summary>Internal storage, in text and in binary form.</summary>
     public class StorageTests
     {
         /// <summary>Stores two labels: five samples, then three.</summary>

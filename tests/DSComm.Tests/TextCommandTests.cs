@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DSCommTests
 {
-    /// <summary>Jobs 6 to 9: measurement control, system data, readings and banks.</summary>
+    /// <summary>Measurement control, system data, readings and banks.</summary>
     public class TextCommandTests
     {
         private static int Reading(DSComm comm, DSComm.Task task)

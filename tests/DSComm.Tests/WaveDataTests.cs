@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DSCommTests
 {
-    /// <summary>Job 11: waveform (second connection) and raw image (first connection).</summary>
+    /// <summary>Waveform (second connection) and raw image (first connection).</summary>
     public class WaveDataTests
     {
         [Fact]
